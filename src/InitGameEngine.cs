@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 
 using FairyGUI;
 using engine;
@@ -7,8 +6,6 @@ using engine.utils;
 using engine.Ad;
 using UnityEngine.SceneManagement;
 
-using Assets.Scripts.Framework.Res;
-using Assets.Scripts.Framework.UI;
 using Assets.Scripts.Game;
 
 public class InitGameEngine : MonoBehaviour

@@ -7,7 +7,6 @@ using engine.utils;
 using FairyGUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using DG.Tweening;
 
 namespace Assets.Scripts.Game
 {
