@@ -131,7 +131,7 @@ public static class Player
 
     static IEnumerable<GButton> Buttons(GObject view) => !view.visible ? Enumerable.Empty<GButton>()
         : view is GButton button ? new[] { button }
-        : view is GComponent component && !(view is GList) ? component.GetChildren().SelectMany(Buttons)
+        : view is GComponent component ? component.GetChildren().SelectMany(Buttons)
         : Enumerable.Empty<GButton>();
 
     /// <summary>Clicks the visible button called name in the topmost view that has one.</summary>

@@ -69,22 +69,19 @@ public class GameTests
         return screen.ToString();
     }
 
-    static void StartRound()
-    {
-        Player.Boot();
-        Player.Click("startGameBtn");
-        Player.Settle();
-    }
-
-    /// <summary>The first shape, with fewer than five colours, so that a slot is empty.</summary>
-    static void StartRoundWithAnEmptySlot()
+    /// <summary>Starts rounds until the first shape, which the game picks at random, is as the test needs.</summary>
+    static void StartRound(Func<bool> until = null)
     {
         do
         {
-            StartRound();
+            Player.Boot();
+            Player.Click("startGameBtn");
+            Player.Settle();
         }
-        while (SlotOf(s => s == null) < 0);
+        while (until != null && !until());
     }
+
+    static bool HasAnEmptySlot() => SlotOf(s => s == null) >= 0;
 
     static List<SpriteRenderer> Parts() => Object.FindObjectsOfType<SpriteRenderer>().Where(s => s.gameObject.name != "role").ToList();
     static List<Color> ShapeColours() => Parts().Select(p => p.color).Distinct().ToList();
@@ -141,11 +138,7 @@ public class GameTests
     public void ClearingAShapeScoresItsColoursAndBringsTheNext()
     {
         if (Fresh()) return;
-        do
-        {
-            StartRound();
-        }
-        while (ShapeColours().Count < 2);
+        StartRound(() => ShapeColours().Count > 1);
         var colours = ShapeColours();
         var colorCnt = Enumerable.Range(0, 6).Count(i => Player.Slot(i) != null) - 1;
         var score = ColorManager.inst.GetScore();
@@ -301,7 +294,7 @@ public class GameTests
     public void TheFifthKillAddsAColourAndSpeedStopsAtFive()
     {
         if (Fresh()) return;
-        StartRoundWithAnEmptySlot();
+        StartRound(HasAnEmptySlot);
         int Kill()
         {
             var score = ColorManager.inst.GetScore();
@@ -324,7 +317,7 @@ public class GameTests
     public void ATapOnAnEmptySlotChangesNothing()
     {
         if (Fresh()) return;
-        StartRoundWithAnEmptySlot();
+        StartRound(HasAnEmptySlot);
         var screen = Screen();
         Player.Tap(SlotOf(s => s == null));
         Assert.Equal(screen, Screen());

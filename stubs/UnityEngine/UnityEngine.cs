@@ -114,9 +114,8 @@ namespace UnityEngine
         }
 
         /// <summary>The components of type T on the active objects of the loaded scenes.</summary>
-        public static T[] FindObjectsOfType<T>() =>
-            SceneManager.roots.ToList().SelectMany(r => r.GetComponentsInChildren<T>())
-                .Where(c => ((Component)(object)c).gameObject.activeInHierarchy).ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Component =>
+            SceneManager.roots.ToList().SelectMany(r => r.GetComponentsInChildren<T>()).Where(c => c.gameObject.activeInHierarchy).ToArray();
     }
 
     public class GameObject : Object
