@@ -261,7 +261,7 @@ public class GameTests
     }
 
     [Fact]
-    public void SoundSwitchesOffAndOnAndMainKeepsItsMusicPaused()
+    public void SoundSwitchesOffAndOnAndMainKeepsItsMusicPausedOnReplay()
     {
         if (Fresh()) return;
         Player.Boot();
@@ -274,7 +274,12 @@ public class GameTests
         Player.Click("soundBtn");
         Player.Click("startGameBtn");
         Player.Settle();
-        Assert.False(Object.FindObjectsOfType<AudioSource>()[0].isPlaying);
+        var music = Object.FindObjectsOfType<AudioSource>()[0];
+        Assert.False(music.isPlaying);
+        TapWrongColour();
+        Player.Wait(1.1f);
+        Player.Click("replayBtn");
+        Assert.False(music.isPlaying);
     }
 
     [Fact]

@@ -238,7 +238,8 @@ namespace UnityEngine
     public class AudioSource : Component
     {
         bool paused;
-        public bool isPlaying { get; private set; }
+        /// <summary>Playing from the start, as a source with Unity's default play on awake.</summary>
+        public bool isPlaying { get; private set; } = true;
 
         public void Play()
         {
@@ -248,7 +249,7 @@ namespace UnityEngine
 
         public void Pause()
         {
-            paused = isPlaying;
+            paused = paused || isPlaying;
             isPlaying = false;
         }
 

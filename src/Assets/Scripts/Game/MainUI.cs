@@ -194,7 +194,10 @@ namespace Assets.Scripts.Game
         {
             
             isGameOver = false;
-            bgAudio.UnPause();
+            if (Sounds.inst.IsMusic)
+            {
+                bgAudio.UnPause();
+            }
             ColorManager.inst.Replay();
             ColorManager.inst.ShowRole();
             // The score is reset through ColorManager.Replay. This line only clears the label
