@@ -296,7 +296,7 @@ public class GameTests
     }
 
     [Fact]
-    public void TheFifthKillAddsAColourAndSpeedStopsAtFive()
+    public void TheFifthKillScoresTheShapesOwnColoursAndSpeedStopsAtFive()
     {
         if (Fresh()) return;
         StartRound(HasAnEmptySlot);
@@ -310,7 +310,7 @@ public class GameTests
         Kill();
         Kill();
         Kill();
-        Assert.Equal(first + 10, Kill());
+        Assert.Equal(first, Kill());
         for (var i = 0; i < 30; i++)
         {
             Kill();

@@ -315,11 +315,12 @@ namespace Assets.Scripts.Game
         }
 
         /// <summary>
-        /// This runs once per cleared shape. Kills 5, 10, 15 and 20 each add a colour before
-        /// scoring, so a 3-colour shape cleared as the 5th kill scores 40.
+        /// This runs once per cleared shape. Kills 5, 10, 15 and 20 each add a colour, but the
+        /// clear scores the colours the cleared shape had.
         /// </summary>
         public void AddKillObj()
         {
+            int clearedColorCnt = colorCnt;
             killObjsCnt++;
 
             switch (killObjsCnt)
@@ -347,8 +348,8 @@ namespace Assets.Scripts.Game
                 speed = 5;
             }
 
-            // A clear is worth 10 per colour. A colorCnt outside 1 to 5 adds nothing.
-            switch (colorCnt)
+            // A clear is worth 10 per colour. A count outside 1 to 5 adds nothing.
+            switch (clearedColorCnt)
             {
                 case 1:
                     _score += 10;
