@@ -141,7 +141,7 @@ namespace Assets.Scripts.Game
         {
             GameObject particle = ParticleManager.inst.ClearParticlePool.Obtain();
             particle.transform.position = pos;
-            ParticleAutoFreePools pf = particle.GetComponent<ParticleAutoFreePools>(); ;
+            ParticleAutoFreePools pf = particle.GetComponent<ParticleAutoFreePools>();
             pf.SetColorPlay(color);
         }
 
@@ -193,7 +193,7 @@ namespace Assets.Scripts.Game
             if (!objActorMap.TryGetValue(type, out objActor))
             {
                 var go = Resources.Load<GameObject>("Prefabs/Obj" + type);
-                var cloneGo = GameObject.Instantiate(go, _transform) as GameObject;
+                var cloneGo = GameObject.Instantiate(go, _transform);
                 objActor = cloneGo.GetComponent<ObjActor>();
 
                 objActorMap[type] = objActor;
