@@ -501,8 +501,7 @@ namespace Assets.Scripts.Game
 
         public int GetMaxScore()
         {
-            int maxScore = PlayerPrefs.GetInt("MaxScore", 0);
-            return maxScore;
+            return PlayerPrefs.GetInt("MaxScore", 0);
         }
 
         public void SetMaxScore(int score)
@@ -547,8 +546,7 @@ namespace Assets.Scripts.Game
 
         public string GetObjectId()
         {
-            String objectId = PlayerPrefs.GetString("owner_objectId", string.Empty);    //应用程序获取objectId:存储类Id
-            return objectId;
+            return PlayerPrefs.GetString("owner_objectId", string.Empty);    //应用程序获取objectId:存储类Id
         }
 
 

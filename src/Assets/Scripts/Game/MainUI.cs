@@ -167,11 +167,8 @@ namespace Assets.Scripts.Game
 
                 var color = colorBtn.asGraph.color;
                 
-                // This value is never used. The target position is read again after the status
-                // change, because switching the controller can move the button.
-                var srcPos = _btnList.LocalToGlobal(btn.position);
-                            
-                
+                // The target position is read after the status change, because switching the
+                // controller can move the button.
                 btn.GetController("status").selectedIndex = 0;
 				var targetPos = _btnList.LocalToGlobal(btn.position);
 

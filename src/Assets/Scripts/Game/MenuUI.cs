@@ -42,7 +42,7 @@ namespace Assets.Scripts.Game
 
             soundBtn = _uiView.GetChild("soundBtn").asButton;
             // FGUISoundSwitch is given the sound button. ClickSound is never subscribed here.
-            var soundSwitch = new engine.utils.FGUISoundSwitch(soundBtn);
+            new engine.utils.FGUISoundSwitch(soundBtn);
 
             //gameCenter
             if (Application.platform == RuntimePlatform.IPhonePlayer)
