@@ -49,11 +49,11 @@ public class InitGameEngine : MonoBehaviour
     private void AdConfigInit()
     {
         string bannerAdUnitId = "YOUR_ADMOB_BANNER_AD_UNIT_ID";
-        string interstitalAdUnitId = "YOUR_ADMOB_INTERSTITIAL_AD_UNIT_ID";
+        string interstitialAdUnitId = "YOUR_ADMOB_INTERSTITIAL_AD_UNIT_ID";
         string rewardVideoAdUnitId = "YOUR_ADMOB_REWARD_VIDEO_AD_UNIT_ID";
         string nativeAdUnitId = "YOUR_ADMOB_NATIVE_AD_UNIT_ID";
         AppConfig.SetAppID("YOUR_APP_BUNDLE_ID", "YOUR_IOS_APP_ID");
-        AdManager.Init(bannerAdUnitId,interstitalAdUnitId,rewardVideoAdUnitId,nativeAdUnitId,"YOUR_ANDROID_INTERSTITIAL_ID","YOUR_ANDROID_REWARD_VIDEO_ID",null);
+        AdManager.Init(bannerAdUnitId,interstitialAdUnitId,rewardVideoAdUnitId,nativeAdUnitId,"YOUR_ANDROID_INTERSTITIAL_ID","YOUR_ANDROID_REWARD_VIDEO_ID",null);
         AdOwnerApp.SetBmobAdConfig("YOUR_BMOB_MASTER_KEY", "YOUR_BMOB_REST_API_KEY");
     }
 }

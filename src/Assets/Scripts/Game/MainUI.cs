@@ -119,7 +119,7 @@ namespace Assets.Scripts.Game
                     UIPackage.CreateObject("UI", "GameOverDialog").asCom;
                 
                 
-                InitGameOverDialongEvent();
+                InitGameOverDialogEvent();
                 
 
                 _gameOverDialog.MakeFullScreen();
@@ -180,8 +180,8 @@ namespace Assets.Scripts.Game
                 targetPos.x += btn.width / 2 * GRoot.contentScaleFactor;
                 targetPos.y -= btn.height/2*GRoot.contentScaleFactor;
             
-                var wordPos = StageCamera.main.ScreenToWorldPoint(targetPos);
-                ColorManager.inst.PlayClearParticle(wordPos,color);
+                var worldPos = StageCamera.main.ScreenToWorldPoint(targetPos);
+                ColorManager.inst.PlayClearParticle(worldPos,color);
             }
             
             
@@ -204,7 +204,7 @@ namespace Assets.Scripts.Game
         }
 
 
-        void InitGameOverDialongEvent()
+        void InitGameOverDialogEvent()
         {
             _gameOverDialog.GetChild("replayBtn")
                 .onClick.Add(() =>
@@ -350,7 +350,7 @@ namespace Assets.Scripts.Game
             }
 
             isFirst = true;
-            var nowList = GetNowBtnColos();
+            var nowList = GetNowBtnColors();
 
             for (var i = 0; i < 6; i++)
             {
@@ -370,7 +370,7 @@ namespace Assets.Scripts.Game
             }
         }
 
-        List<Color> GetNowBtnColos()
+        List<Color> GetNowBtnColors()
         {
             List<Color> colors = new List<Color>();
 
